@@ -112,7 +112,7 @@ internal class AirshipVisuals : MonoBehaviour
         // Without a ZDO the component switches itself off before registering the horn RPC, so
         // Update never runs.
         if (_view.GetZDO() == null) { enabled = false; return; }
-        _view.Register<long>("VB_Horn", RPC_Horn);
+        _view.Register("VB_Horn", RPC_Horn);
 
         if (m_flame)
         {

@@ -126,7 +126,7 @@ namespace VikingBalloon
                 // The condition is a delegate, so the mode and usefulness are read whenever it is
                 // checked, not once now. Each foreach pass has its own kit variable, so every
                 // lambda sees its own kit.
-                Recipes.Add(item, kit.Cost, () => kit.Mode == UpgradeMode.Optional && kit.Useful());
+                Recipes.Add(item, kit.Cost, () => kit.Mode == UpgradeMode.Craft && kit.Useful());
                 // The same name string that is given to the item is used as the key, which is how
                 // TryInstall finds the bit from an item.
                 BitByItemName[config.Name] = kit.Bit;
