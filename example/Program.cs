@@ -87,6 +87,7 @@ internal static class Program
             case "backward":
                 ZInput.PressButton(c[0] == "forward" ? "Forward" : "Backward");
                 PlayerLoop.Frame();
+                PlayerLoop.Frame();
                 break;
             case "rudder":
                 ZInput.SetButton("Left", c[1] == "left");
