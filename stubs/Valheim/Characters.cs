@@ -46,7 +46,6 @@ public class Character : MonoBehaviour
         if (dir.sqrMagnitude > 1e-6f) transform.rotation = Quaternion.LookRotation(dir.normalized);
     }
 
-    public Vector3 GetLookDir() => m_lookDir;
 }
 
 public class Humanoid : Character
@@ -56,7 +55,6 @@ public class Humanoid : Character
     public GameObject m_hovering;
 
     public Inventory GetInventory() => m_inventory;
-    public GameObject GetHoverObject() => m_hovering;
 
     // An item used while looking at something is offered to it first.
     public bool UseItem(Inventory inventory, ItemDrop.ItemData item, bool fromInventoryGui)

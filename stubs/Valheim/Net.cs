@@ -31,8 +31,6 @@ public class ZNet
     public static ZNet instance;
     // The plugins the server runs, by GUID.
     public readonly HashSet<string> m_serverPlugins = new HashSet<string>();
-    public bool IsServer() => true;
-    public bool IsDedicated() => Application.isBatchMode;
 }
 
 public static class ZDOMan
@@ -151,7 +149,6 @@ public static class ZInput
     public static void PressButton(string name) => Pressed.Add(name);
     public static void PressKey(KeyCode key) => KeysDown.Add(key);
     public static bool GetButton(string name) => Held.Contains(name) || Pressed.Contains(name);
-    public static bool GetButtonDown(string name) => Pressed.Contains(name);
     public static bool GetKeyDown(KeyCode key, bool logWarning = true) => KeysDown.Contains(key);
 
     internal static void EndFrame()

@@ -187,7 +187,6 @@ public class Localization
         });
     }
 
-    public string GetSelectedLanguage() => m_language;
 
     public void AddWords(string language, Dictionary<string, string> words)
     {

@@ -8,7 +8,6 @@ using System.Runtime.CompilerServices;
 namespace UnityEngine
 {
     [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideAndDontSave = 61 }
 
     public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 
@@ -20,13 +19,11 @@ namespace UnityEngine
         internal static readonly HashSet<Object> Live = new HashSet<Object>();
         internal bool m_destroyed;
         private string m_name = "";
-        public HideFlags hideFlags;
 
         public Object() { lock (Live) Live.Add(this); }
 
         public virtual string name { get => m_name; set => m_name = value ?? ""; }
 
-        public int GetInstanceID() => RuntimeHelpers.GetHashCode(this);
 
         public static bool operator ==(Object a, Object b)
         {

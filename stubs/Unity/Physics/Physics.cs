@@ -178,7 +178,6 @@ namespace UnityEngine
         public Vector3 velocity { get => linearVelocity; set => linearVelocity = value; }
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-        public Vector3 worldCenterOfMass => transform.TransformPoint(centerOfMass);
 
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
@@ -274,6 +273,5 @@ namespace UnityEngine
             return mask;
         }
 
-        public static string LayerToName(int layer) => layer >= 0 && layer < Names.Length ? Names[layer] : "";
     }
 }

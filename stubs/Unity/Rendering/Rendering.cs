@@ -72,7 +72,6 @@ namespace UnityEngine
         public Color GetColor(string property) => _properties.TryGetValue(property, out object v) && v is Color c ? c : Color.white;
         public void SetTexture(string property, Texture value) => _properties[property] = value;
         public Texture GetTexture(string property) => _properties.TryGetValue(property, out object v) ? v as Texture : null;
-        public bool HasProperty(string property) => _properties.ContainsKey(property);
     }
 
     public class Texture : Object
@@ -114,16 +113,8 @@ namespace UnityEngine
         }
 
         public void SetPixels(Color[] colors) => Array.Copy(colors, _pixels, Math.Min(colors.Length, _pixels.Length));
-        public void SetPixel(int x, int y, Color color) => _pixels[y * width + x] = color;
         public Color[] GetPixels() => (Color[])_pixels.Clone();
         public Color GetPixel(int x, int y) => _pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
-
-        public void Reinitialize(int width, int height)
-        {
-            this.width = width;
-            this.height = height;
-            _pixels = new Color[width * height];
-        }
 
         // The pixels stay on this side for anyone who looks; only the flags are kept.
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)
@@ -161,7 +152,6 @@ namespace UnityEngine
     {
         public Mesh mesh;
         public Matrix4x4 transform;
-        public int subMeshIndex;
     }
 
     public sealed class Mesh : Object
@@ -171,7 +161,6 @@ namespace UnityEngine
 
         public IndexFormat indexFormat { get; set; }
         public Bounds bounds { get; set; }
-        public int vertexCount => _vertices.Length;
         public Vector3[] vertices { get => (Vector3[])_vertices.Clone(); set => _vertices = (Vector3[])value.Clone(); }
         public int[] triangles { get => (int[])_triangles.Clone(); set => _triangles = (int[])value.Clone(); }
 
@@ -198,7 +187,6 @@ namespace UnityEngine
             bounds = box;
         }
 
-        public void RecalculateNormals() { }
 
         // Coarse versions of the built-in shapes: a unit cube, a 2 high cylinder of diameter 1 and a
         // sphere of diameter 1.

@@ -53,7 +53,6 @@ namespace UnityEngine.UI
         public Sprite sprite;
         public Type type;
         public float pixelsPerUnitMultiplier = 1f;
-        public bool preserveAspect;
     }
 
     public class Text : Graphic
@@ -71,13 +70,11 @@ namespace UnityEngine.UI
         public float pixelsPerUnit => 1f;
         public TextGenerator cachedTextGeneratorForLayout => Generator;
         public TextGenerationSettings GetGenerationSettings(Vector2 extents) => new TextGenerationSettings { font = font, fontSize = fontSize, lineSpacing = lineSpacing };
-        public float preferredWidth => Generator.GetPreferredWidth(text, GetGenerationSettings(Vector2.zero));
         public float preferredHeight => Generator.GetPreferredHeight(text, GetGenerationSettings(Vector2.zero));
     }
 
     public class Outline : MonoBehaviour
     {
         public Color effectColor = Color.black;
-        public Vector2 effectDistance = new Vector2(1f, -1f);
     }
 }
