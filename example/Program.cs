@@ -145,7 +145,7 @@ internal static class Program
                 break;
             case "inventory":
                 foreach (ItemDrop.ItemData item in _player.GetInventory().GetAllItems().OrderBy(i => i.m_gridPos.y).ThenBy(i => i.m_gridPos.x))
-                    System.Console.WriteLine($"  [{item.m_gridPos.x},{item.m_gridPos.y}] {item.m_dropPrefab.name} x{item.m_stack}");
+                    System.Console.WriteLine($"  [{item.m_gridPos.x},{item.m_gridPos.y}] {item.m_dropPrefab.name} x{item.m_stack}{(item.m_shared.m_icons.Length > 0 ? " (icon)" : "")}");
                 break;
             default:
                 throw new ArgumentException("unknown command " + c[0]);

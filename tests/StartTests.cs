@@ -50,8 +50,9 @@ public class StartTests
     [Fact]
     public void Job23_HeadlessServerRegistersAndSimulatesWithoutPanel()
     {
-        string output = Start("--headless", Envelope + Airship + "helm\ngive VB_SwampPitch 10\ninteract burner alt\nhold Jump\nwait 16\nshow\nhud\n");
+        string output = Start("--headless", Envelope + "inventory\n" + Airship + "helm\ngive VB_SwampPitch 10\ninteract burner alt\nhold Jump\nwait 16\nshow\nhud\n");
         Assert.Contains("crafted VB_Envelope at piece_workbench", output);
+        Assert.Contains("] VB_Envelope x1\n", output);
         Assert.Contains("built VB_Airship at (-50.00, 32.00, 0.00)", output);
         Match show = Regex.Match(output, @"([\d.]+) m above ground, velocity \(0\.00, ([\d.]+), 0\.00\)\n.*burner 1\.00");
         Assert.True(float.Parse(show.Groups[1].Value, CultureInfo.InvariantCulture) > 5f);

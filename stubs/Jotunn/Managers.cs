@@ -144,17 +144,7 @@ namespace Jotunn.Managers
         public CustomLocalization GetLocalization() => _localization;
     }
 
-    public class ConfigurationSynchronizationEventArgs : EventArgs
-    {
-        public ConfigurationSynchronizationEventArgs(bool initialSynchronization, HashSet<string> updatedPluginGUIDs)
-        {
-            InitialSynchronization = initialSynchronization;
-            UpdatedPluginGUIDs = updatedPluginGUIDs;
-        }
-
-        public bool InitialSynchronization { get; }
-        public HashSet<string> UpdatedPluginGUIDs { get; }
-    }
+    public class ConfigurationSynchronizationEventArgs : EventArgs { }
 
     public class SynchronizationManager
     {
@@ -170,7 +160,7 @@ namespace Jotunn.Managers
             ConfigEntryBase entry = _synced.Find(e => e.Definition.Section == section && e.Definition.Key == key);
             if (entry == null) return false;
             entry.SetSerializedValue(value);
-            OnConfigurationSynchronized?.Invoke(this, new ConfigurationSynchronizationEventArgs(false, new HashSet<string>()));
+            OnConfigurationSynchronized?.Invoke(this, new ConfigurationSynchronizationEventArgs());
             return true;
         }
     }

@@ -35,13 +35,10 @@ public static class MessageHud
 
 public class Character : MonoBehaviour
 {
-    protected Vector3 m_lookDir = Vector3.forward;
-
     public virtual void Message(MessageHud.MessageType type, string msg, int amount = 0, Sprite icon = null) { }
 
     public void SetLookDir(Vector3 dir, float transitionTime = 0f)
     {
-        m_lookDir = dir;
         dir.y = 0f;
         if (dir.sqrMagnitude > 1e-6f) transform.rotation = Quaternion.LookRotation(dir.normalized);
     }

@@ -42,7 +42,6 @@ public static class ZDOMan
 
 public class ZDO
 {
-    private static uint _nextId;
     private readonly Dictionary<int, float> _floats = new Dictionary<int, float>();
     private readonly Dictionary<int, int> _ints = new Dictionary<int, int>();
     private readonly Dictionary<int, long> _longs = new Dictionary<int, long>();
@@ -53,10 +52,8 @@ public class ZDO
     public ZDO(long owner)
     {
         _owner = owner;
-        m_uid = ++_nextId;
     }
 
-    public uint m_uid { get; }
     public long GetOwner() => _owner;
     public void SetOwner(long owner) => _owner = owner;
     public bool IsOwner() => _owner == ZDOMan.GetSessionID();

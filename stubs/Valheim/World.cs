@@ -89,7 +89,7 @@ public class ParticleMist : MonoBehaviour
         {
             var p = center + new Vector3((float)(random.NextDouble() * 2 - 1) * radius, (float)(random.NextDouble() * 2 - 1) * 4f, (float)(random.NextDouble() * 2 - 1) * radius);
             if (IsInsideOtherDemister(p, 0f)) continue;
-            particles[alive++] = new ParticleSystem.Particle { position = p, remainingLifetime = 60f, startLifetime = 60f };
+            particles[alive++] = new ParticleSystem.Particle { position = p, remainingLifetime = 60f };
         }
         m_ps.SetParticles(particles, alive);
     }

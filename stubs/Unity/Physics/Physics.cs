@@ -167,9 +167,6 @@ namespace UnityEngine
     {
         private Vector3 _acceleration, _angularAcceleration;
         public float mass = 1f;
-        public float linearDamping;
-        public float angularDamping = 0.05f;
-        public bool useGravity = true;
         public bool isKinematic;
         public Vector3 linearVelocity;
         public Vector3 angularVelocity;
@@ -205,10 +202,8 @@ namespace UnityEngine
         {
             if (!isKinematic)
             {
-                linearVelocity += ((useGravity ? Physics.gravity : Vector3.zero) + _acceleration) * dt;
+                linearVelocity += (Physics.gravity + _acceleration) * dt;
                 angularVelocity += _angularAcceleration * dt;
-                linearVelocity /= 1f + linearDamping * dt;
-                angularVelocity /= 1f + angularDamping * dt;
                 transform.position += linearVelocity * dt;
                 float turn = angularVelocity.magnitude * dt * Mathf.Rad2Deg;
                 if (turn > 1e-6f) transform.rotation = (Quaternion.AngleAxis(turn, angularVelocity.normalized) * transform.rotation).normalized;

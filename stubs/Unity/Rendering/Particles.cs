@@ -33,7 +33,6 @@ namespace UnityEngine
             public Vector3 position;
             public Vector3 velocity;
             public float remainingLifetime;
-            public float startLifetime;
         }
 
         public int GetParticles(Particle[] particles)

@@ -98,8 +98,6 @@ namespace UnityEngine
         }
 
         public TextureFormat format { get; private set; }
-        public bool isReadable { get; private set; } = true;
-        public bool compressed { get; private set; }
 
         public static Texture2D whiteTexture
         {
@@ -116,15 +114,11 @@ namespace UnityEngine
         public Color[] GetPixels() => (Color[])_pixels.Clone();
         public Color GetPixel(int x, int y) => _pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
 
-        // The pixels stay on this side for anyone who looks; only the flags are kept.
-        public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)
-        {
-            if (makeNoLongerReadable) isReadable = false;
-        }
+        // The pixels stay on this side for anyone who looks.
+        public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
 
         public void Compress(bool highQuality)
         {
-            compressed = true;
             format = TextureFormat.DXT5;
         }
     }
