@@ -44,8 +44,6 @@ namespace UnityEngine
         // Destroyed at the end of the frame.
         public static void Destroy(Object obj) => PlayerLoop.DestroyLater(obj);
 
-        public static void Destroy(Object obj, float t) => PlayerLoop.DestroyLater(obj);
-
         public static void DestroyImmediate(Object obj)
         {
             if (obj is null || obj.m_destroyed) return;
@@ -62,8 +60,6 @@ namespace UnityEngine
 
         public static void DontDestroyOnLoad(Object target) { }
 
-        public static T Instantiate<T>(T original) where T : Object => Clone(original, null, false, null);
-
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Clone(original, parent, false, null);
 
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
@@ -71,9 +67,6 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             Clone(original, null, false, (position, rotation));
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            Clone(original, parent, true, (position, rotation));
 
         private static T Clone<T>(T original, Transform parent, bool worldPositionStays, (Vector3, Quaternion)? place) where T : Object
         {
@@ -172,8 +165,6 @@ namespace UnityEngine
         public int layer;
         public string tag = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name) : this(name, Type.EmptyTypes) { }
 
         public GameObject(string name, params Type[] components)
@@ -186,7 +177,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get; }
-        public GameObject gameObject => this;
         public bool activeSelf => m_active;
         public bool activeInHierarchy => m_active && (transform.m_parent == null || transform.m_parent.gameObject.activeInHierarchy);
 
@@ -225,8 +215,6 @@ namespace UnityEngine
                 if (c is T t && !c.m_destroyed) return t;
             return default;
         }
-
-        public Component GetComponent(Type type) => m_components.Find(c => type.IsInstanceOfType(c) && !c.m_destroyed);
 
         public T[] GetComponents<T>() => m_components.FindAll(c => c is T && !c.m_destroyed).ConvertAll(c => (T)(object)c).ToArray();
 
@@ -278,10 +266,7 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject != null ? gameObject.name : base.name; set => gameObject.name = value; }
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
-        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
+    public enum ForceMode { Force = 0, Acceleration = 5 }
 
     public static class Physics
     {
@@ -29,18 +29,17 @@ namespace UnityEngine
             foreach (Collider collider in Colliders.ToArray())
             {
                 if (!collider.IsSolid || (layerMask & (1 << collider.gameObject.layer)) == 0) continue;
-                if (!RayBox(origin, dir, collider.bounds, out float distance, out Vector3 normal) || distance > best) continue;
+                if (!RayBox(origin, dir, collider.bounds, out float distance) || distance > best) continue;
                 best = distance;
                 found = true;
-                hitInfo = new RaycastHit { point = origin + dir * distance, normal = normal, distance = distance, collider = collider };
+                hitInfo = new RaycastHit { point = origin + dir * distance, collider = collider };
             }
             return found;
         }
 
-        private static bool RayBox(Vector3 origin, Vector3 dir, Bounds box, out float distance, out Vector3 normal)
+        private static bool RayBox(Vector3 origin, Vector3 dir, Bounds box, out float distance)
         {
             float near = 0f, far = float.PositiveInfinity;
-            normal = Vector3.zero;
             distance = 0f;
             for (int axis = 0; axis < 3; axis++)
             {
@@ -52,12 +51,7 @@ namespace UnityEngine
                 }
                 float t1 = (min - o) / d, t2 = (max - o) / d;
                 if (t1 > t2) (t1, t2) = (t2, t1);
-                if (t1 > near)
-                {
-                    near = t1;
-                    normal = Vector3.zero;
-                    normal[axis] = -Mathf.Sign(d);
-                }
+                near = Mathf.Max(near, t1);
                 far = Mathf.Min(far, t2);
                 if (near > far) return false;
             }
@@ -125,11 +119,7 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point;
-        public Vector3 normal;
-        public float distance;
         public Collider collider;
-        public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
 
     public struct ContactPoint
@@ -158,7 +148,6 @@ namespace UnityEngine
         public Vector3 relativeVelocity { get; }
         public Collider collider { get; }
         public Rigidbody rigidbody => collider.attachedRigidbody;
-        public GameObject gameObject => collider.gameObject;
         public int contactCount => _contacts.Length;
         public ContactPoint GetContact(int index) => _contacts[index];
     }
@@ -172,31 +161,13 @@ namespace UnityEngine
         public Vector3 angularVelocity;
         public Vector3 centerOfMass;
 
-        public Vector3 velocity { get => linearVelocity; set => linearVelocity = value; }
         public Vector3 position { get => transform.position; set => transform.position = value; }
-        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
-        {
-            switch (mode)
-            {
-                case ForceMode.Force: _acceleration += force / mass; break;
-                case ForceMode.Acceleration: _acceleration += force; break;
-                case ForceMode.Impulse: linearVelocity += force / mass; break;
-                default: linearVelocity += force; break;
-            }
-        }
+        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) =>
+            _acceleration += mode == ForceMode.Acceleration ? force : force / mass;
 
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
-        {
-            switch (mode)
-            {
-                case ForceMode.Force: _angularAcceleration += torque / mass; break;
-                case ForceMode.Acceleration: _angularAcceleration += torque; break;
-                case ForceMode.Impulse: angularVelocity += torque / mass; break;
-                default: angularVelocity += torque; break;
-            }
-        }
+        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) =>
+            _angularAcceleration += mode == ForceMode.Acceleration ? torque : torque / mass;
 
         internal void Step(float dt)
         {

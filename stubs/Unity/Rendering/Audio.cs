@@ -14,7 +14,6 @@ namespace UnityEngine
         private AudioClip() { }
 
         public int samples { get; private set; }
-        public int channels { get; private set; }
         public int frequency { get; private set; }
         public float length => frequency > 0 ? samples / (float)frequency : 0f;
 
@@ -23,7 +22,7 @@ namespace UnityEngine
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream, PCMReaderCallback pcmreadercallback)
         {
-            var clip = new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+            var clip = new AudioClip { name = name, samples = lengthSamples, frequency = frequency };
             clip._samples = new float[lengthSamples * channels];
             pcmreadercallback?.Invoke(clip._samples);
             return clip;

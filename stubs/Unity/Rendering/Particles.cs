@@ -31,7 +31,6 @@ namespace UnityEngine
         public struct Particle
         {
             public Vector3 position;
-            public Vector3 velocity;
             public float remainingLifetime;
         }
 
@@ -64,7 +63,6 @@ namespace UnityEngine
                 {
                     Particle next = p;
                     next.remainingLifetime -= dt;
-                    next.position += next.velocity * dt;
                     if (next.remainingLifetime > 0f) alive.Add(next);
                 }
                 system._particles = alive.ToArray();

@@ -13,7 +13,7 @@ namespace UnityEngine.Rendering
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, DXT1 = 10, DXT5 = 12 }
+    public enum TextureFormat { RGBA32 = 4 }
     public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
     public enum FilterMode { Point, Bilinear, Trilinear }
     public enum SpriteMeshType { FullRect, Tight }
@@ -93,11 +93,9 @@ namespace UnityEngine
         {
             this.width = width;
             this.height = height;
-            format = textureFormat;
             _pixels = new Color[width * height];
         }
 
-        public TextureFormat format { get; private set; }
 
         public static Texture2D whiteTexture
         {
@@ -117,10 +115,7 @@ namespace UnityEngine
         // The pixels stay on this side for anyone who looks.
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
 
-        public void Compress(bool highQuality)
-        {
-            format = TextureFormat.DXT5;
-        }
+        public void Compress(bool highQuality) { }
     }
 
     public sealed class Sprite : Object
@@ -131,14 +126,13 @@ namespace UnityEngine
         public Rect rect { get; private set; }
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; }
-        public Vector4 border { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f, uint extrude = 0,
             SpriteMeshType meshType = SpriteMeshType.Tight, Vector4 border = default) =>
             new Sprite
             {
                 texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
-                pixelsPerUnit = pixelsPerUnit, border = border, name = texture != null ? texture.name : ""
+                pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : ""
             };
     }
 
@@ -151,26 +145,20 @@ namespace UnityEngine
     public sealed class Mesh : Object
     {
         private Vector3[] _vertices = new Vector3[0];
-        private int[] _triangles = new int[0];
 
         public IndexFormat indexFormat { get; set; }
         public Bounds bounds { get; set; }
-        public Vector3[] vertices { get => (Vector3[])_vertices.Clone(); set => _vertices = (Vector3[])value.Clone(); }
-        public int[] triangles { get => (int[])_triangles.Clone(); set => _triangles = (int[])value.Clone(); }
+        public Vector3[] vertices => (Vector3[])_vertices.Clone();
 
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes = true, bool useMatrices = true)
         {
             var vertices = new List<Vector3>();
-            var triangles = new List<int>();
             foreach (CombineInstance part in combine)
             {
                 if (part.mesh == null) continue;
-                int start = vertices.Count;
                 foreach (Vector3 v in part.mesh._vertices) vertices.Add(useMatrices ? part.transform.MultiplyPoint3x4(v) : v);
-                foreach (int t in part.mesh._triangles) triangles.Add(start + t);
             }
             _vertices = vertices.ToArray();
-            _triangles = triangles.ToArray();
         }
 
         public void RecalculateBounds()
@@ -181,18 +169,15 @@ namespace UnityEngine
             bounds = box;
         }
 
-
-        // Coarse versions of the built-in shapes: a unit cube, a 2 high cylinder of diameter 1 and a
-        // sphere of diameter 1.
+        // The built-in shapes as their corner and ring points: a unit cube, a 2 high cylinder of
+        // diameter 1 and a sphere of diameter 1.
         internal static Mesh Primitive(PrimitiveType type)
         {
             var vertices = new List<Vector3>();
-            var triangles = new List<int>();
             if (type == PrimitiveType.Cube)
             {
                 for (int i = 0; i < 8; i++)
                     vertices.Add(new Vector3((i & 1) - 0.5f, ((i >> 1) & 1) - 0.5f, ((i >> 2) & 1) - 0.5f));
-                triangles.AddRange(new[] { 0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6, 0, 1, 4, 1, 5, 4, 2, 6, 3, 3, 6, 7, 0, 4, 2, 2, 4, 6, 1, 3, 5, 3, 7, 5 });
             }
             else
             {
@@ -209,19 +194,13 @@ namespace UnityEngine
                         vertices.Add(new Vector3(radius * Mathf.Cos(a), y, radius * Mathf.Sin(a)));
                     }
                 }
-                for (int r = 0; r + 1 < rings; r++)
-                    for (int s = 0; s < sides; s++)
-                    {
-                        int a = r * sides + s, b = r * sides + (s + 1) % sides;
-                        triangles.AddRange(new[] { a, b, a + sides, b, b + sides, a + sides });
-                    }
                 if (sphere)
                 {
                     vertices.Add(new Vector3(0f, 0.5f, 0f));
                     vertices.Add(new Vector3(0f, -0.5f, 0f));
                 }
             }
-            var mesh = new Mesh { name = type.ToString(), _vertices = vertices.ToArray(), _triangles = triangles.ToArray() };
+            var mesh = new Mesh { name = type.ToString(), _vertices = vertices.ToArray() };
             mesh.RecalculateBounds();
             return mesh;
         }
@@ -247,7 +226,6 @@ namespace UnityEngine
         }
 
         public Material[] sharedMaterials { get => (Material[])_materials.Clone(); set => _materials = (Material[])value.Clone(); }
-        public Material material { get => sharedMaterial; set => sharedMaterial = value; }
 
         public virtual Bounds bounds
         {
