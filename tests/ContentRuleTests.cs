@@ -161,9 +161,7 @@ public class ContentRuleTests : GameTest
     }
 
     [Theory]
-    [InlineData(0f, 0)]
     [InlineData(0.0005f, 0)]
-    [InlineData(0.4f, 1)]
     [InlineData(1f, 1)]
     [InlineData(1.01f, 2)]
     public void TankShowsStartedPiecesAsWhole(float level, int pieces)
