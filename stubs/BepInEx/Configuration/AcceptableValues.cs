@@ -12,7 +12,6 @@ public abstract class AcceptableValueBase
     protected AcceptableValueBase(Type valueType) => ValueType = valueType;
 
     public abstract object Clamp(object value);
-    public abstract bool IsValid(object value);
     public abstract string ToDescriptionString();
 }
 
@@ -36,7 +35,6 @@ public class AcceptableValueRange<T> : AcceptableValueBase where T : IComparable
         return value;
     }
 
-    public override bool IsValid(object value) => MinValue.CompareTo(value) <= 0 && MaxValue.CompareTo(value) >= 0;
 
     public override string ToDescriptionString() =>
         string.Format(CultureInfo.InvariantCulture, "# Acceptable value range: From {0} to {1}", MinValue, MaxValue);

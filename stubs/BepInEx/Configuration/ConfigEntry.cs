@@ -1,6 +1,6 @@
 // Stand-in for BepInEx's config entries (BepInEx.Configuration.ConfigEntryBase, ConfigEntry<T>,
 // SettingChangedEventArgs): one bound setting, its value clamped to its acceptable values, raising
-// SettingChanged on itself and its ConfigFile when the value changes.
+// its ConfigFile's SettingChanged when the value changes.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -59,7 +59,7 @@ public abstract class ConfigEntryBase
     protected T ClampValue<T>(T value) =>
         Description.AcceptableValues != null ? (T)Description.AcceptableValues.Clamp(value) : value;
 
-    protected virtual void OnSettingChanged(object sender) => ConfigFile.OnSettingChanged(sender, this);
+    protected void OnSettingChanged(object sender) => ConfigFile.OnSettingChanged(sender, this);
 
     internal void WriteDescription(TextWriter writer)
     {
@@ -77,8 +77,6 @@ public abstract class ConfigEntryBase
 public sealed class ConfigEntry<T> : ConfigEntryBase
 {
     private T _value;
-
-    public event EventHandler SettingChanged;
 
     internal ConfigEntry(ConfigFile configFile, ConfigDefinition definition, T defaultValue, ConfigDescription configDescription)
         : base(configFile, definition, typeof(T), defaultValue, configDescription) => _value = ClampValue(defaultValue);
@@ -103,11 +101,5 @@ public sealed class ConfigEntry<T> : ConfigEntryBase
         if (EqualityComparer<T>.Default.Equals(_value, value)) return;
         _value = value;
         if (raise) OnSettingChanged(this);
-    }
-
-    protected override void OnSettingChanged(object sender)
-    {
-        SettingChanged?.Invoke(sender, new SettingChangedEventArgs(this));
-        base.OnSettingChanged(sender);
     }
 }

@@ -20,7 +20,6 @@ public class ConfigFile
     public ICollection<ConfigDefinition> Keys => _entries.Keys;
 
     public event EventHandler<SettingChangedEventArgs> SettingChanged;
-    public event EventHandler ConfigReloaded;
 
     public ConfigFile(string configPath, bool saveOnInit) : this(configPath, saveOnInit, null) { }
 
@@ -76,7 +75,6 @@ public class ConfigFile
             }
         }
         finally { _reloading = false; }
-        ConfigReloaded?.Invoke(this, EventArgs.Empty);
     }
 
     public void Save()
