@@ -99,6 +99,11 @@ internal static class Program
             case "hotbar":
                 _player.GetInventory().MoveItem(Item(c[2]), int.Parse(c[1]) - 1, 0);
                 break;
+            case "stow":
+                Inventory chest = Nearest().GetComponentInChildren<Container>().GetInventory();
+                for (int left = int.Parse(c[2]), moved = 1; left > 0 && moved > 0; left -= moved)
+                    moved = chest.MoveItemToThis(_player.GetInventory(), Item(c[1]), left);
+                break;
             case "use":
                 _player.m_hovering = Part(c[2]);
                 System.Console.WriteLine("used: " + _player.UseItem(_player.GetInventory(), Item(c[1]), false));

@@ -187,6 +187,17 @@ public class Inventory
         return true;
     }
 
+    // Moves up to amount of a stack from another inventory into this one, as the container screen
+    // does; what doesn't fit stays there. Gives how many moved.
+    public int MoveItemToThis(Inventory fromInventory, ItemDrop.ItemData item, int amount)
+    {
+        int before = CountItems(item.m_shared.m_name);
+        AddItem(item.m_dropPrefab, Math.Min(amount, item.m_stack));
+        int moved = CountItems(item.m_shared.m_name) - before;
+        fromInventory.RemoveItem(item, moved);
+        return moved;
+    }
+
     // Puts an item at a slot, swapping with what was there.
     public void MoveItem(ItemDrop.ItemData item, int x, int y)
     {
