@@ -317,7 +317,7 @@ internal static class AirshipHud
     // 450) * 124 ≈ 58 px.
     var top = Mathf.Max(30f, sea + 500f - bottom);
     _pointer.anchoredPosition = new Vector2(-8, Scale(_groundDistance, top));
-    _anchorZone.sizeDelta = new Vector2(12, Scale(Rules.RopeLadderLength, top));
+    _anchorZone.sizeDelta = new Vector2(12, Scale(Rules.AnchorMax, top));
     _height.text = _groundDistance.ToString("0") + " m";
 
     var climb = airship.Velocity.y;

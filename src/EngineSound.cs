@@ -62,7 +62,7 @@ static class EngineSound
     float peak = 0f;
     for (int i = 0; i < Length; ++i)
     {
-      data[i] += 0.05f * Mathf.Sin(Mathf.PI * Tone * i / Rate);
+      data[i] += 0.05f * Mathf.Sin(2f * Mathf.PI * Tone * i / Rate);
       peak = Mathf.Max(peak, Mathf.Abs(data[i]));
     }
     for (int i = 0; i < Length; ++i) data[i] = data[i] * 0.9f / peak;
