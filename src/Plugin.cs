@@ -19,7 +19,7 @@ namespace VikingBalloon;
 /// <summary>
 /// Clients must run the plugin and match its minor version to join.
 /// </summary>
-[BepInPlugin(PluginGuid, PluginName, "0.9.0")]
+[BepInPlugin(PluginGuid, PluginName, ModInfo.Version)]
 [BepInDependency(Jotunn.Main.ModGuid, BepInDependency.DependencyFlags.HardDependency)]
 [NetworkCompatibility(CompatibilityLevel.ClientMustHaveMod, VersionStrictness.Minor)]
 public class Plugin : BaseUnityPlugin
@@ -48,7 +48,7 @@ public class Plugin : BaseUnityPlugin
         Config.SettingChanged += (_, _) => Recipes.Apply();
         new ConfigFileWatcher(Config, 1000L);
 
-        Logger.LogInfo(PluginName + " 0.9.0 loaded");
+        Logger.LogInfo(PluginName + " " + ModInfo.Version + " loaded");
     }
 
     // items, upgrades, liveries and the airship, once the vanilla prefabs exist
