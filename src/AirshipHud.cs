@@ -379,7 +379,7 @@ internal static class AirshipHud
     var onGround = _groundDistance <= Rules.AnchorMax;
     Show(_anchor, airship.AnchorOn ? Green : onGround ? Beige : Grey, airship.AnchorOn);
     var lampMode = airship.LightMode;
-    Show(_lamp, lampMode == 2 ? Blue : lampMode == 1 ? Amber : Grey, lampMode != 0);
+    Show(_lamp, lampMode == AirshipVisuals.LightFog ? Blue : lampMode == AirshipVisuals.LightOn ? Amber : Grey, lampMode != AirshipVisuals.LightOff);
     Show(_logo, airship.LogoLight ? Amber : Grey, airship.LogoLight);
 
     if (showHints) Hints(airship);

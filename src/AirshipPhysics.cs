@@ -266,7 +266,7 @@ namespace VikingBalloon
         }
 
         internal bool HasLight => Rules.Searchlight;
-        internal bool HasFogBreaker => Has(4);
+        internal bool HasFogBreaker => Has(Upgrades.FogBreaker);
         // the stored bits: zero until anyone builds with the kit.
         internal int UpgradeBits => _view.IsValid() ? _view.GetZDO().GetInt(Upgrades.Key) : 0;
         internal bool Has(int bit) => (Upgrades.Effective(UpgradeBits) & bit) != 0;
@@ -311,14 +311,14 @@ namespace VikingBalloon
         {
             if (_view.IsOwner()) _view.GetZDO().Set(Liveries.Key, livery);
         }
-        internal bool CanStage4 => Has(2);
+        internal bool CanStage4 => Has(Upgrades.Engine);
         internal int LightMode
         {
             get
             {
-                if (!HasLight) return 0;
+                if (!HasLight) return AirshipVisuals.LightOff;
                 var mode = _view.GetZDO().GetInt(AirshipVisuals.LightKey);
-                return mode == 2 && !HasFogBreaker ? 1 : mode;
+                return mode == AirshipVisuals.LightFog && !HasFogBreaker ? AirshipVisuals.LightOn : mode;
             }
         }
 
@@ -404,7 +404,7 @@ namespace VikingBalloon
                 switch (CurrentAltitude)
                 {
                     case Altitude.Burner:
-                        if (!empty) power = Has(16) ? Throttled() : 1f;
+                        if (!empty) power = Has(Upgrades.Burner) ? Throttled() : 1f;
                         break;
                     case Altitude.Vent:
                         extraCooling = 0.08f;
@@ -448,7 +448,7 @@ namespace VikingBalloon
                 Drive();
 
             var perMinute = Rules.NeedsPitch ? 60f / Rules.PitchSeconds : 0f;
-            if (Has(16)) perMinute *= 0.75f;
+            if (Has(Upgrades.Burner)) perMinute *= 0.75f;
             FuelPerMinute = power * perMinute * Rules.BurnerUse + Mathf.Abs(Thrust) / Rules.MaxThrust * perMinute * 0.5f;
             UseFuel(dt);
         }

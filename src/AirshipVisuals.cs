@@ -100,7 +100,7 @@ internal class AirshipVisuals : MonoBehaviour
     private static readonly AccessTools.FieldRef<Inventory, int> InventoryHeight =
         AccessTools.FieldRefAccess<Inventory, int>("m_height");
     internal const int ChestWidth = 2, ChestHeight = 2;
-    private const int HoldWidth = 6, HoldHeight = 3;  // upgrade #1
+    private const int HoldWidth = 6, HoldHeight = 3;  // the cargo hold upgrade
     private Container _chest;
 
     private void Awake()
@@ -198,7 +198,7 @@ internal class AirshipVisuals : MonoBehaviour
         // Runs once a second, so the 1% damage below works out to 1% a second.
         if (Time.time < _nextAshCheck) return;
         _nextAshCheck = Time.time + 1f;
-        bool ceramic = _physics.Has(8);
+        bool ceramic = _physics.Has(Upgrades.Ceramic);
         WearNTear wear = GetComponent<WearNTear>();
         string livery = _physics.Livery;
         // The material is reassigned only when the upgrade or the paint changes, not on every
@@ -255,9 +255,9 @@ internal class AirshipVisuals : MonoBehaviour
 
     private void CargoHold()
     {
-        if (!_physics.Has(1)) return;
-        if (_physics.IsOwner && (_physics.UpgradeBits & 1) == 0)
-            _physics.Install(1);  // old- and creative-built airships
+        if (!_physics.Has(Upgrades.Cargo)) return;
+        if (_physics.IsOwner && (_physics.UpgradeBits & Upgrades.Cargo) == 0)
+            _physics.Install(Upgrades.Cargo);  // old- and creative-built airships
 
         if (_chest == null) _chest = GetComponentInChildren<Container>();
         Inventory inv = _chest ? _chest.GetInventory() : null;
