@@ -208,7 +208,7 @@ internal static class AirshipHud
       // Indexes 0 to 4 give -120, -60, 0, 60 and 120 degrees clockwise from the top: with sin for
       // x and cos for y, 0 lands straight up and -120 lower left, on a circle of 140 * 0.29 ≈ 40.6
       // px.
-      var angle = (-120f + index * 240f / 4) * Mathf.Deg2Rad;
+      var angle = (-120f + index * HudArt.DialSweep / 4) * Mathf.Deg2Rad;
       mark.rectTransform.anchorMin = mark.rectTransform.anchorMax = new Vector2(0.5f, 0.5f);
       mark.rectTransform.anchoredPosition = new Vector2(Mathf.Sin(angle), Mathf.Cos(angle)) * DialSize * 0.29f;
     }
@@ -243,7 +243,7 @@ internal static class AirshipHud
     var speed = new Vector2(airship.Velocity.x, airship.Velocity.z).magnitude;
     // Maps 0 to SpeedScale onto -120 to 120 degrees and clamps anything beyond; with a scale of
     // 20, 10 m/s gives 0.5 * 240 - 120 = 0, straight up.
-    var angle = -120f + Mathf.Clamp01(speed / Rules.SpeedScale) * 240f;
+    var angle = -120f + Mathf.Clamp01(speed / Rules.SpeedScale) * HudArt.DialSweep;
     // Covers 8 * deltaTime of the gap per frame, about 0.13 at 60 fps, and the clamp stops a long
     // frame from overshooting; the angle is negated because a positive z rotation turns
     // counterclockwise, while the marks run clockwise.
@@ -315,7 +315,7 @@ internal static class AirshipHud
     // The bar's top stands for 500 m above sea level, counted from this ground, and never for less
     // than 30 m; with sea at 30 and ground at 80 the top is 450 m, so a 100 m gap gives sqrt(100 /
     // 450) * 124 ≈ 58 px.
-    var top = Mathf.Max(30f, sea + 500f - bottom);
+    var top = Mathf.Max(30f, sea + Tuning.MaxHeight - bottom);
     _pointer.anchoredPosition = new Vector2(-8, Scale(_groundDistance, top));
     _anchorZone.sizeDelta = new Vector2(12, Scale(Rules.AnchorMax, top));
     _height.text = _groundDistance.ToString("0") + " m";
@@ -412,7 +412,7 @@ internal static class AirshipHud
     // Read after the text is set, so it measures the new lines; the label's top sits 4 px above
     // the base height, and the panel grows by the text's height plus 12 px.
     var height = _hints.preferredHeight;
-    Place(_hints.rectTransform, Width / 2, HeightBase - 4 + height / 2, new Vector2(328, height));
+    Place(_hints.rectTransform, Width / 2, HeightBase - 4 + height / 2, new Vector2(Width - 2 * Edge, height));
     Resize(HeightBase + height + 12);
   }
 
@@ -422,8 +422,6 @@ internal static class AirshipHud
     // Uses the label's own font settings; dividing by pixelsPerUnit turns the generator's pixel
     // width into panel units.
     var settings = _hints.GetGenerationSettings(Vector2.zero);
-    // The inner width, 360 minus two 16 px edges.
-    var width = 328f;
     var result = "";
     var line = "";
     foreach (var localization in hints)
@@ -432,7 +430,7 @@ internal static class AirshipHud
       var trial = line.Length == 0 ? text : line + "  " + text;
       // Breaks only between whole hints joined by two spaces; a hint that starts a line is never
       // split, even if it is wider than the panel.
-      if (line.Length > 0 && _hints.cachedTextGeneratorForLayout.GetPreferredWidth(trial, settings) / _hints.pixelsPerUnit > width)
+      if (line.Length > 0 && _hints.cachedTextGeneratorForLayout.GetPreferredWidth(trial, settings) / _hints.pixelsPerUnit > Width - 2 * Edge)
       {
         result += line + "\n";
         trial = text;

@@ -151,7 +151,7 @@ namespace VikingBalloon
         internal bool OnWater => Time.time - _lastWaterContact < 0.2f;
         internal bool Landed => OnGround || OnWater;
         // how much deeper a loaded hull sits in the water.
-        private float Depth => 1f + DescendBraking * (Inertia - 1f);
+        private float Depth => 1f + Tuning.LoadDepth * (Inertia - 1f);
 
         // the gas temperature at which the balloon's lift carries it: not a property of
         // the balloon, of where it is and what it holds.
@@ -397,7 +397,7 @@ namespace VikingBalloon
                 AnchorHeight(ref power, ref extraCooling);
             else if (anchored)
             {
-                if (Landed || NearWater) extraCooling = 0.08f;
+                if (Landed || NearWater) extraCooling = Tuning.Vent;
             }
             else
             {
@@ -407,14 +407,14 @@ namespace VikingBalloon
                         if (!empty) power = Has(Upgrades.Burner) ? Throttled() : 1f;
                         break;
                     case Altitude.Vent:
-                        extraCooling = 0.08f;
+                        extraCooling = Tuning.Vent;
                         break;
                     case Altitude.Hold:
                         if (!empty) HoldHeight(ref power, ref extraCooling);
                         break;
                     case Altitude.Off:
                         if (!empty) Descend(ref power, ref extraCooling);
-                        else if (Landed || NearWater) extraCooling = 0.08f;
+                        else if (Landed || NearWater) extraCooling = Tuning.Vent;
                         break;
                 }
             }
@@ -426,7 +426,7 @@ namespace VikingBalloon
                 _sentPower = power;
             }
             BurnerPower = power;
-            VentOpening = Mathf.Clamp01(extraCooling / 0.08f);
+            VentOpening = Mathf.Clamp01(extraCooling / Tuning.Vent);
             if ((VentOpening > 0.01f) != (_sentVent > 0.01f) || Mathf.Abs(VentOpening - _sentVent) > VentStep)
             {
                 _view.GetZDO().Set(VentKey, VentOpening);
@@ -449,7 +449,7 @@ namespace VikingBalloon
 
             var perMinute = Rules.NeedsPitch ? 60f / Rules.PitchSeconds : 0f;
             if (Has(Upgrades.Burner)) perMinute *= 0.75f;
-            FuelPerMinute = power * perMinute * Rules.BurnerUse + Mathf.Abs(Thrust) / Rules.MaxThrust * perMinute * 0.5f;
+            FuelPerMinute = power * perMinute * Rules.BurnerUse + Mathf.Abs(Thrust) / Rules.MaxThrust * perMinute * Tuning.ThrustFuelShare;
             UseFuel(dt);
         }
 
@@ -487,15 +487,15 @@ namespace VikingBalloon
         {
             var passengers = _ship ? Passengers(_ship).Count : 0;
             var cargo = _chest && _chest.GetInventory() != null ? _chest.GetInventory().GetTotalWeight() : 0f;
-            Load = Rules.LoadEffect ? passengers * 100f + cargo : 0f;
-            var full = Mathf.Clamp01(Load / 11200f);
+            Load = Rules.LoadEffect ? passengers * Tuning.PassengerWeight + cargo : 0f;
+            var full = Mathf.Clamp01(Load / Tuning.FullLoad);
             Inertia = 1f + full;
             if (Time.time >= _nextWeatherCheck)
             {
                 _nextWeatherCheck = Time.time + 1f;
                 CheckWeather();
             }
-            HoverTemperature = Mathf.Max(1f, Mathf.Lerp(90f, 120f, full)) * WeatherFactor;
+            HoverTemperature = Mathf.Max(1f, Mathf.Lerp(Tuning.HoverEmpty, Tuning.HoverFull, full)) * WeatherFactor;
             HoverTemperature = Mathf.Min(HoverTemperature, Rules.MaxTemperature - 4f);
         }
 
@@ -541,7 +541,7 @@ namespace VikingBalloon
                 _targetHeight = height;
             if (low)
             {
-                extraCooling = 0.08f;
+                extraCooling = Tuning.Vent;
                 return;
             }
             ControlHeight(ref power, ref extraCooling);
@@ -551,11 +551,11 @@ namespace VikingBalloon
         {
             if (Landed || NearWater)
             {
-                extraCooling = 0.08f;
+                extraCooling = Tuning.Vent;
                 return;
             }
-            var braking = DescendBraking * Mathf.Min(1f, Rules.BurnerUse) * Mathf.Min(1f, 90f / HoverTemperature) / (1f + Leak);
-            var speed = -Mathf.Min(DescendMax, Mathf.Max(1.5f, Mathf.Sqrt(2f * braking * _groundDistance)));
+            var braking = DescendBraking * Mathf.Min(1f, Rules.BurnerUse) * Mathf.Min(1f, Tuning.HoverEmpty / HoverTemperature) / (1f + Leak);
+            var speed = -Mathf.Min(DescendMax, Mathf.Max(TouchDownWith, Mathf.Sqrt(2f * braking * _groundDistance)));
             ControlTemperature(speed, true, ref power, ref extraCooling);
         }
 
@@ -564,7 +564,7 @@ namespace VikingBalloon
             var zdo = _view.GetZDO();
             if (zdo.GetBool(AnchorDownKey))
             {
-                if (Landed || NearWater) extraCooling = 0.08f;
+                if (Landed || NearWater) extraCooling = Tuning.Vent;
                 return;
             }
             _targetHeight = zdo.GetVec3(AnchorKey, _body.position).y;
@@ -582,12 +582,11 @@ namespace VikingBalloon
         private void ControlTemperature(float targetSpeed, bool ventAllowed, ref float power, ref float extraCooling)
         {
             var climb = _body.linearVelocity.y;
-            var terminal = 5f;
             var hover = HoverTemperature / AirDensity(HullBottom);
-            var wanted = hover * (1f + targetSpeed * Mathf.Abs(targetSpeed) / (terminal * terminal)) + 0.3f * hover * (targetSpeed - climb);
-            var heating = 0.02f * Temperature + 0.8f * (wanted - Temperature);
+            var wanted = hover * (1f + targetSpeed * Mathf.Abs(targetSpeed) / (Tuning.MaxSinkRate * Tuning.MaxSinkRate)) + 0.3f * hover * (targetSpeed - climb);
+            var heating = Tuning.Cooling * Temperature + 0.8f * (wanted - Temperature);
             if (heating < 0f && Temperature > 1f && ventAllowed)
-                extraCooling = Mathf.Min(0.08f, -heating / Temperature);
+                extraCooling = Mathf.Min(Tuning.Vent, -heating / Temperature);
             power = Mathf.Clamp01(heating / Mathf.Max(0.1f, Rules.HeatRate));
         }
 
@@ -626,7 +625,7 @@ namespace VikingBalloon
 
         private float Throttled()
         {
-            var cooling = 0.02f * (1f + 2f * Leak) * Temperature;
+            var cooling = Tuning.Cooling * (1f + 2f * Leak) * Temperature;
             var rise = (MaxTemperatureNow - Temperature) / ThrottleTime;
             return Mathf.Clamp01((cooling + rise) / Mathf.Max(0.1f, Rules.HeatRate));
         }
@@ -642,14 +641,13 @@ namespace VikingBalloon
             var leak = Leak;
             var max = MaxTemperatureNow;
             var heating = power * Rules.HeatRate;
-            var cooling = 0.02f * (1f + 2f * leak) + extraCooling;
+            var cooling = Tuning.Cooling * (1f + 2f * leak) + extraCooling;
             Temperature += (heating - cooling * Temperature) * dt;
             Temperature = Mathf.Clamp(Temperature, 0f, max);
 
             var gravity = -Physics.gravity.y;
             var lift = gravity * Temperature / HoverTemperature * AirDensity(HullBottom);
-            var terminal = 5f;
-            var drag = gravity / (terminal * terminal);
+            var drag = gravity / (Tuning.MaxSinkRate * Tuning.MaxSinkRate);
             var climb = _body.linearVelocity.y;
             var resistance = drag * climb * Mathf.Abs(climb);
             _body.AddForce(Vector3.up * lift, ForceMode.Acceleration);
@@ -728,7 +726,7 @@ namespace VikingBalloon
         {
             WindVelocity = Wind.Velocity();
             var wanted = ThrustFromSpeed();
-            Thrust = Mathf.MoveTowards(Thrust, wanted, Mathf.Max(Mathf.Abs(wanted), Rules.MaxThrust) / 2f * Time.fixedDeltaTime);
+            Thrust = Mathf.MoveTowards(Thrust, wanted, Mathf.Max(Mathf.Abs(wanted), Rules.MaxThrust) / Tuning.SpinUp * Time.fixedDeltaTime);
             var forward = transform.forward;
             forward.y = 0f;
             forward.Normalize();
@@ -745,7 +743,7 @@ namespace VikingBalloon
 
             var velocity = _body.linearVelocity;
             var flat = new Vector3(velocity.x, 0f, velocity.z);
-            var airForce = (inAir - flat) * 0.3f;
+            var airForce = (inAir - flat) * Tuning.WindCoupling;
             var slip = onWater - flat;
             slip -= forward * Vector3.Dot(slip, forward);
             var throughWater = Vector3.Dot(flat - WindVelocity * WindOnWater, forward);
@@ -764,8 +762,8 @@ namespace VikingBalloon
         private static float WaterDrag(float speed)
         {
             var abs = Mathf.Abs(speed);
-            var drag = abs < 8f ? 0.02f * abs * abs : 1.28f + 0.1f * (abs - 8f);
-            return Mathf.Sign(speed) * (drag + 0.06f * abs);
+            var drag = abs < Tuning.PlaningFrom ? Tuning.WaterDrag * abs * abs : 1.28f + Tuning.PlaningDrag * (abs - Tuning.PlaningFrom);
+            return Mathf.Sign(speed) * (drag + Tuning.WaterDragSlow * abs);
         }
 
         // the propeller's push at the given speed through the water, for a setting that reaches topSpeed.
@@ -775,12 +773,11 @@ namespace VikingBalloon
             if (top < 0.01f) return 0f;
             var sign = Mathf.Sign(topSpeed);
             var dragAtTop = WaterDrag(top);
-            var stall = Mathf.Max(20f, 1.9f * top);
+            var stall = Mathf.Max(Tuning.PropellerLimit, 1.9f * top);
             var boost = 1f + 2f * Mathf.Max(0f, 1f - top / 8f);
             var ahead = Mathf.Max(0f, speed * sign);
             var push = dragAtTop / (1f - top / stall) * boost * Mathf.Max(0f, 1f - ahead / stall) * (1f - (1f - 1f / boost) * Mathf.Min(1f, ahead / top));
-            var maxPush = 2.3f;
-            return sign * Mathf.Min(push, Mathf.Max(maxPush, dragAtTop * 1.15f));
+            return sign * Mathf.Min(push, Mathf.Max(Tuning.StartPush, dragAtTop * 1.15f));
         }
 
         private float ThrustFromSpeed()
@@ -825,7 +822,7 @@ namespace VikingBalloon
 
         private void TurnTowards(float target)
         {
-            var lag = 0.25f * Inertia;
+            var lag = Tuning.TurnLag * Inertia;
             var spin = _body.angularVelocity;
             spin.y += (target - spin.y) * (1f - Mathf.Exp(-Time.fixedDeltaTime / lag));
             _body.angularVelocity = spin;
@@ -881,7 +878,7 @@ namespace VikingBalloon
             if (contact.rigidbody != null || !_view.IsValid() || !_view.IsOwner())
                 return;
             var impact = Mathf.Abs(contact.relativeVelocity.y);
-            LandingDamage(impact, 3f, 1f, contact.contactCount > 0 ? contact.GetContact(0).point : transform.position);
+            LandingDamage(impact, Tuning.HardLandingFrom, 1f, contact.contactCount > 0 ? contact.GetContact(0).point : transform.position);
             Crash(contact);
         }
 
@@ -901,15 +898,15 @@ namespace VikingBalloon
                 hardest = impact;
                 point = hit.point;
             }
-            if (hardest < 5f) return;
+            if (hardest < Tuning.CrashFrom) return;
             _nextCrash = Time.time + 1f;
-            LandingDamage(hardest, 5f, 0.4f, point);
+            LandingDamage(hardest, Tuning.CrashFrom, Tuning.CrashShare, point);
         }
 
         private void Splashdown()
         {
-            var share = Mathf.Lerp(0.02f, 0.75f, Mathf.InverseLerp(5f, 15f, _fallHeight));
-            LandingDamage(-_body.linearVelocity.y, 3f, share, transform.position);
+            var share = Mathf.Lerp(Tuning.WaveShare, Tuning.WaterFallShare, Mathf.InverseLerp(Tuning.WaterFallFrom, Tuning.WaterFallFull, _fallHeight));
+            LandingDamage(-_body.linearVelocity.y, Tuning.HardLandingFrom, share, transform.position);
         }
 
         private void LandingDamage(float impact, float threshold, float share, Vector3 point)
@@ -918,7 +915,7 @@ namespace VikingBalloon
             LastHardLanding = impact;
             if (_health == null) return;
             var hit = new HitData { m_point = point, m_dir = Vector3.up, m_hitType = HitData.HitType.Impact };
-            hit.m_damage.m_damage = (impact - threshold) * 100f * share;
+            hit.m_damage.m_damage = (impact - threshold) * Tuning.DamagePerMs * share;
             _health.Damage(hit);
         }
 

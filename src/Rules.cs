@@ -21,7 +21,7 @@ internal static class Rules
     internal static int TankSize => Settings.TankSize.Value;
 
     // how fast the burner heats, scaled by the burner power
-    internal static float HeatRate => 10f * Share(Settings.BurnerPower);
+    internal static float HeatRate => Tuning.HeatRate * Share(Settings.BurnerPower);
 
     // the warmest the envelope can get, only the burner power raises this
     internal static float MaxTemperature => 90f + 40f * Share(Settings.BurnerPower);
@@ -32,13 +32,13 @@ internal static class Rules
     internal static float BurnerUse => Share(Settings.BurnerPower);
 
     // the thrust at full speed, scaled by the speed setting
-    internal static float MaxThrust => 10f * Share(Settings.Speed);
+    internal static float MaxThrust => Tuning.MaxThrust * Share(Settings.Speed);
 
     /// <summary>
     /// The thrust of the 4th speed stage, always 1.3 times MaxThrust; at Speed 150 that is 19.5
     /// against 15.
     /// </summary>
-    internal static float Stage4Thrust => 13f * Share(Settings.Speed);
+    internal static float Stage4Thrust => Tuning.Stage4Thrust * Share(Settings.Speed);
 
     /// <summary>
     /// Speeds under 100% are raised to a share of 1 first, so this is never below 24. Example:
@@ -47,10 +47,10 @@ internal static class Rules
     internal static float SpeedScale => 4f * UnityEngine.Mathf.Ceil(6f * UnityEngine.Mathf.Max(1f, Share(Settings.Speed)));
 
     // how fast it turns
-    internal static float TurnRate => 18f * Share(Settings.Turn);
+    internal static float TurnRate => Tuning.TurnRate * Share(Settings.Turn);
 
     // how much the wind counts
-    internal static float WindMax => 8f * Share(Settings.Wind);
+    internal static float WindMax => Tuning.WindMax * Share(Settings.Wind);
 
     // passengers and cargo make it heavier
     internal static bool LoadEffect => Settings.LoadEffect.Value;

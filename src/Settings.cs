@@ -80,7 +80,7 @@ internal static class Settings
         PitchSeconds = cfg.BindConfig("3 - Flight", "PitchSeconds", 30,
             "How many seconds one swamp pitch lasts at full burner. 0: it needs none", true, null, new AcceptableValueRange<int>(0, 600));
         // Limited to 5 through 100 pitch.
-        TankSize = cfg.BindConfig("3 - Flight", "TankSize", 30,
+        TankSize = cfg.BindConfig("3 - Flight", "TankSize", Tuning.TankSize,
             "How much swamp pitch the tank holds", true, null, new AcceptableValueRange<int>(5, 100));
         // Percent gives each option a default of 100; the ranges are Speed 50-150, BurnerPower and
         // Turn 50-200, Wind 0-150.
