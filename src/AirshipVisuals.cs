@@ -123,7 +123,7 @@ internal class AirshipVisuals : MonoBehaviour
             for (int i = 0; i < _flameParts.Length; i++)
                 _flameSizes[i] = _flameParts[i].main.startSizeMultiplier;
             _flameLight = m_flame.GetComponentInChildren<Light>(true);
-            if ((Object)_flameLight) _lightStrength = _flameLight.intensity;
+            if (_flameLight) _lightStrength = _flameLight.intensity;
         }
     }
 
@@ -143,9 +143,9 @@ internal class AirshipVisuals : MonoBehaviour
         if (burnerOn != _flameOn)
         {
             _flameOn = burnerOn;
-            if ((bool)m_flame) m_flame.SetActive(burnerOn);
+            if (m_flame) m_flame.SetActive(burnerOn);
             // Ignition bang only when lit from cold — not every time the engine starts
-            if (burnerOn && Time.time - _offSince > 1f && (bool)m_ignitionSound && (bool)m_burnerSound)
+            if (burnerOn && Time.time - _offSince > 1f && m_ignitionSound && m_burnerSound)
                 m_burnerSound.PlayOneShot(m_ignitionSound, 0.6f * BurnerVolume);
             // Example: if the burner goes off at 10.0 s and is relit at 10.5 s, the gap is 0.5 s
             // and no bang plays.
@@ -155,11 +155,11 @@ internal class AirshipVisuals : MonoBehaviour
         // Burner volume share: 0.25 at the lowest power and 1 at full; power 0.5 gives 0.625.
         float fade = burnerOn ? 0.25f + 0.75f * power : 0f;
         // Flame scale runs from 0.35 at no power to 1 at full power, and is 0 when off.
-        AdjustFlame(burnerOn ? BurnerLoopFrom + (1f - BurnerLoopFrom) * power : 0f);
+        AdjustFlame(burnerOn ? 0.35f + 0.65f * power : 0f);
         Fade(m_burnerSound, 0.7f * fade * BurnerVolume, 3f, dt);
-        if ((bool)m_burnerSound) m_burnerSound.pitch = 0.85f + 0.15f * power;
+        if (m_burnerSound) m_burnerSound.pitch = 0.85f + 0.15f * power;
         // The start of the sound is an ignition bang, so let the loop start after it
-        if ((bool)m_burnerSound && m_burnerSound.isPlaying && m_burnerSound.clip &&
+        if (m_burnerSound && m_burnerSound.isPlaying && m_burnerSound.clip &&
             m_burnerSound.time >= m_burnerSound.clip.length - 0.1f)
             m_burnerSound.time = m_burnerSound.clip.length * BurnerLoopFrom;
         Vent(dt);
@@ -172,13 +172,13 @@ internal class AirshipVisuals : MonoBehaviour
         // Spin speed changes by at most 450 degrees per second each second, so going from stop to
         // full (900) takes 2 s; Back gives −300, which spins it in reverse.
         _propellerSpeed = Mathf.MoveTowards(_propellerSpeed, propellerTarget * PropellerMaxDegrees, 450f * dt);
-        if ((bool)m_propeller)
+        if (m_propeller)
             m_propeller.Rotate(0f, 0f, _propellerSpeed * dt, Space.Self);
 
         // Reverse spin counts as engine load too, hence the absolute value.
-        if ((bool)m_engineSound) Engine(Mathf.Abs(_propellerSpeed) / PropellerMaxDegrees, dt);
+        if (m_engineSound) Engine(Mathf.Abs(_propellerSpeed) / PropellerMaxDegrees, dt);
 
-        if ((bool)m_rudder)
+        if (m_rudder)
             m_rudder.localRotation = Quaternion.Euler(0f, -_ship.GetRudderValue() * RudderMaxDegrees, 0f);
 
         Vector3 velocity = _body.linearVelocity;
@@ -284,7 +284,7 @@ internal class AirshipVisuals : MonoBehaviour
             ParticleSystem.MainModule main = _flameParts[i].main;
             main.startSizeMultiplier = _flameSizes[i] * factor;
         }
-        if ((bool)_flameLight) _flameLight.intensity = _lightStrength * factor;
+        if (_flameLight) _flameLight.intensity = _lightStrength * factor;
     }
 
     private void Searchlight()
@@ -370,7 +370,7 @@ internal class AirshipVisuals : MonoBehaviour
         float loudness = VentSound.Loudness(ref _ventSeen, ref _ventPuff, release, dt);
         Fade(m_ventSound, Settings.VentSound.Value ? 0.9f * loudness * BurnerVolume : 0f, 25f, dt);
         // Pitch rises from 0.8 to 1.15 with loudness.
-        m_ventSound.pitch = 0.8f + BurnerLoopFrom * Mathf.Clamp01(loudness);
+        m_ventSound.pitch = 0.8f + 0.35f * Mathf.Clamp01(loudness);
     }
 
     /// <summary>

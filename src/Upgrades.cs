@@ -173,8 +173,7 @@ namespace VikingBalloon
             if (item == null || ship == null || !Patches.Airships.TryGetValue(ship, out var airship)) return false;
             // Paint is tried before kits, so an item counted as paint is never treated as a kit.
             if (Liveries.TryPaint(user, item, airship)) return true;
-            int bit;
-            if (!BitByItemName.TryGetValue(item.m_shared.m_name, out bit)) return false;
+            if (!BitByItemName.TryGetValue(item.m_shared.m_name, out int bit)) return false;
             // A switched-off upgrade is refused but still counts as handled, so the kit stays in
             // the inventory and is not used for anything else.
             if (IsOff(bit))
