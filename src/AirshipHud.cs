@@ -424,9 +424,9 @@ internal static class AirshipHud
     var settings = _hints.GetGenerationSettings(Vector2.zero);
     var result = "";
     var line = "";
-    foreach (var localization in hints)
+    foreach (var hint in hints)
     {
-      var text = Localization.instance.Localize(localization);
+      var text = Localization.instance.Localize(hint);
       var trial = line.Length == 0 ? text : line + "  " + text;
       // Breaks only between whole hints joined by two spaces; a hint that starts a line is never
       // split, even if it is wider than the panel.

@@ -41,11 +41,11 @@ static class HornSound
   {
     int count = (int)(Seconds * Rate);
     float[] data = new float[count];
-    double sampleWork = 0;
+    double phase = 0;
     var random = new System.Random(7);
     var history = new float[30];
     float smoothed = 0f;
-    float written = 0f;
+    float peak = 0f;
     for (int i = 0; i < count; ++i)
     {
       float time = i / (float)Rate;
@@ -53,9 +53,9 @@ static class HornSound
       // At time 0 the rate is 2^(-1/12), about 0.944; after a few ScoopTime the exponent falls
       // toward zero and the rate toward 1.
       float rate = Mathf.Pow(2f, -Scoop / 12f * Mathf.Exp(-time / ScoopTime));
-      sampleWork += 2 * System.Math.PI * Frequency * rate / Rate;
+      phase += 2 * System.Math.PI * Frequency * rate / Rate;
 
-      float tone = Tone(sampleWork) * (1f + TremoloDepth * Mathf.Sin(2 * Mathf.PI * Tremolo * time));
+      float tone = Tone(phase) * (1f + TremoloDepth * Mathf.Sin(2 * Mathf.PI * Tremolo * time));
 
       // Noise smoothed by a running mean over thirty samples.
       float white = (float)(random.NextDouble() * 2 - 1) * 1.73f;
@@ -70,9 +70,9 @@ static class HornSound
       float amplitude = Mathf.Clamp01(Mathf.Min(time / Attack, (Seconds - time) / Release));
       data[i] = (float)System.Math.Tanh(Drive * tone) * amplitude;
 
-      written = Mathf.Max(written, Mathf.Abs(data[i]));
+      peak = Mathf.Max(peak, Mathf.Abs(data[i]));
     }
-    for (int i = 0; i < count; ++i) data[i] *= 0.9f / written;
+    for (int i = 0; i < count; ++i) data[i] *= 0.9f / peak;
     return data;
   }
 
@@ -83,7 +83,7 @@ static class HornSound
     // With 147 Hz and a top of 2500 Hz, harmonics 1 to 17 are summed.
     for (int n = 1; n * Frequency < Top; ++n)
     {
-      float amplitude = Mathf.Pow(n, -1.4f) * (n == 2 || n == 3 ? 1.3f : 1f);
+      float amplitude = Mathf.Pow(n, -Slope) * (n == 2 || n == 3 ? 1.3f : 1f);
       tone += amplitude * (float)System.Math.Sin(n * phase);
     }
     return 0.25f * tone;

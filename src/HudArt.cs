@@ -114,9 +114,9 @@ namespace VikingBalloon
             {
                 // The needle runs from the hub centre straight up to y 214 and is 10 pixels wide
                 // at its base. The hub is drawn last so it covers the needle's root.
-                var out_ = Draw.Triangle(p, new Vector2(128f, 214f), new Vector2(123f, 128f), new Vector2(133f, 128f));
+                var needle = Draw.Triangle(p, new Vector2(128f, 214f), new Vector2(123f, 128f), new Vector2(133f, 128f));
                 var hub = Draw.Fill(Draw.Circle(p, new Vector2(128f, 128f), 10f));
-                return Draw.Over(Draw.Over(Color.clear, new Color(0.95f, 0.45f, 0.2f), out_), new Color(0.72f, 0.56f, 0.28f), hub);
+                return Draw.Over(Draw.Over(Color.clear, new Color(0.95f, 0.45f, 0.2f), needle), new Color(0.72f, 0.56f, 0.28f), hub);
             });
 
         /// teardrop ballast gauge
@@ -282,11 +282,11 @@ namespace VikingBalloon
                 // Half-width starts at 7.5, bulges by up to 1.8 at b.x = 9 and narrows by 0.9 per
                 // unit past 12. At b.x = 19 this is 7.5 - 6.3 = 1.2, which gives the blunt end.
                 float taper = 7.5f + 1.8f * Mathf.Sin(Mathf.Clamp(b.x, 0f, 18f) / 18f * Mathf.PI) - Mathf.Max(0f, b.x - 12f) * 0.9f;
-                float bri = Draw.Fill(Mathf.Max(Mathf.Max(-b.x, b.x - 19f), Mathf.Abs(b.y) - taper));
-                col = Draw.Over(col, new Color(0.82f, 0.74f, 0.58f), bri);
+                float bristles = Draw.Fill(Mathf.Max(Mathf.Max(-b.x, b.x - 19f), Mathf.Abs(b.y) - taper));
+                col = Draw.Over(col, new Color(0.82f, 0.74f, 0.58f), bristles);
                 // Tips take the red colour past a wavy line near b.x = 8.5, blending in over one
                 // unit.
-                col = Draw.Over(col, new Color(0.62f, 0.17f, 0.12f), bri * Mathf.Clamp01(b.x - 8.5f - 1.5f * Mathf.Sin(b.y * 0.9f)));
+                col = Draw.Over(col, new Color(0.62f, 0.17f, 0.12f), bristles * Mathf.Clamp01(b.x - 8.5f - 1.5f * Mathf.Sin(b.y * 0.9f)));
                 return col;
             });
         }
@@ -381,14 +381,13 @@ namespace VikingBalloon
                 float band = Draw.Fill(Draw.Box(p, new Vector2(32f, 48f), new Vector2(17f, 3f), 0f, 2f));
                 col = Draw.Over(col, new Color(0.48f, 0.29f, 0.16f), band);
                 // snorkel: a dark cap across the top of the bag and a tube with a round end
-                var b = Draw.Fill(Draw.Box(p, new Vector2(22f, 40f), new Vector2(2.2f, 7f), 0f, 2f));
+                var tube = Draw.Fill(Draw.Box(p, new Vector2(22f, 40f), new Vector2(2.2f, 7f), 0f, 2f));
                 // An ellipse 13 by 3.5 centred at (32, 49), filled solid as the dark cap over the
                 // band.
-                var bend = (p - new Vector2(32f, 49f)) / new Vector2(13f, 3.5f);
-                var band2 = (bend.magnitude - 1f) * 3.5f;
-                var snork = Mathf.Max(b, Draw.Fill(Draw.Circle(p, new Vector2(22f, 33f), 3f)));
-                col = Draw.Over(col, new Color(0.08f, 0.07f, 0.06f), Draw.Fill(band2));
-                col = Draw.Over(col, new Color(0.08f, 0.07f, 0.06f), snork);
+                var cap = Ellipse(p, new Vector2(32f, 49f), 13f, 3.5f);
+                var snorkel = Mathf.Max(tube, Draw.Fill(Draw.Circle(p, new Vector2(22f, 33f), 3f)));
+                col = Draw.Over(col, new Color(0.08f, 0.07f, 0.06f), Draw.Fill(cap));
+                col = Draw.Over(col, new Color(0.08f, 0.07f, 0.06f), snorkel);
                 // stopper in the snorkel mouth
                 float stop = Draw.Fill(Draw.Circle(p, new Vector2(27f, 50f), 2f));
                 // The stopper is drawn at 80% strength so some of the snorkel shows through.

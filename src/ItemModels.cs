@@ -170,8 +170,8 @@ internal static class ItemModels
         // DestroyImmediate removes the old renderers at once, before the new parts are added under
         // the same item.
         Object.DestroyImmediate(item.GetComponent<LODGroup>());
-        foreach (MeshRenderer smr in item.GetComponentsInChildren<MeshRenderer>(true))
-            Object.DestroyImmediate(smr.gameObject);
+        foreach (MeshRenderer renderer in item.GetComponentsInChildren<MeshRenderer>(true))
+            Object.DestroyImmediate(renderer.gameObject);
 
         GameObject attach = new("attach") { layer = item.layer };
         attach.transform.SetParent(item.transform, false);

@@ -75,48 +75,46 @@ namespace VikingBalloon
 
             // Noise band-passed between LowLimit and HighLimit, with extra
             // samples to crossfade the loop over.
-            var grey = new float[Length + Overlap];
+            var band = new float[Length + Overlap];
             // One-pole filter coefficients, 1 - exp(-2π f / Rate), for the upper cutoff at 900 Hz
             // and the lower one at 120 Hz.
-            float x = Mathf.Exp(-2f * Mathf.PI * HighLimit / Rate);
-            float n = 1f - x;
-            float y = Mathf.Exp(-2f * Mathf.PI * LowLimit / Rate);
-            float m = 1f - y;
-            float s1 = 0f, s2 = 0f, last = 0f;
-            for (int i = 0; i < grey.Length; i++)
+            float high = 1f - Mathf.Exp(-2f * Mathf.PI * HighLimit / Rate);
+            float low = 1f - Mathf.Exp(-2f * Mathf.PI * LowLimit / Rate);
+            float first = 0f, second = 0f, slow = 0f;
+            for (int i = 0; i < band.Length; i++)
             {
-                float w = (float)rng.NextDouble() * 2f - 1f;
+                float white = (float)rng.NextDouble() * 2f - 1f;
                 // Two low-pass stages at 900 Hz, then a slow low-pass at 120 Hz subtracted from
                 // the result, which leaves the band between the two limits.
-                s1 += n * (w - s1);
-                s2 += n * (s1 - s2);
-                last += m * (s2 - last);
-                grey[i] = s2 - last;
+                first += high * (white - first);
+                second += high * (first - second);
+                slow += low * (second - slow);
+                band[i] = second - slow;
             }
 
-            var s = new float[Length];
+            var data = new float[Length];
             float peak = 0f;
             for (int i = 0; i < Length; i++)
             {
-                float v = grey[i];
+                float v = band[i];
                 // Over the first half second, the start fades in along a sine while the extra
                 // samples past Length fade out along a cosine. Sample 0 therefore equals
-                // grey[Length], which directly follows grey[Length - 1], so the end of the loop
+                // band[Length], which directly follows band[Length - 1], so the end of the loop
                 // runs smoothly into its start.
                 if (i < Overlap)
                 {
                     float t = i / (float)Overlap * Mathf.PI * 0.5f;
-                    v = v * Mathf.Sin(t) + grey[Length + i] * Mathf.Cos(t);
+                    v = v * Mathf.Sin(t) + band[Length + i] * Mathf.Cos(t);
                 }
-                s[i] = v;
+                data[i] = v;
                 peak = Mathf.Max(peak, Mathf.Abs(v));
             }
             for (int i = 0; i < Length; i++)
             {
                 // Scales the loudest sample to 0.9 so the clip stays inside -1 to 1.
-                s[i] *= 0.9f / peak;
+                data[i] *= 0.9f / peak;
             }
-            return s;
+            return data;
         }
     }
 }
