@@ -376,8 +376,8 @@ internal static class AirshipHud
       _burner.Name.text = Localization.instance.Localize(burnerName);
     }
     // The anchor: green when set, beige when it can reach the ground, grey otherwise.
-    var onGround = _groundDistance <= Rules.AnchorMax;
-    Show(_anchor, airship.AnchorOn ? Green : onGround ? Beige : Grey, airship.AnchorOn);
+    var inReach = _groundDistance <= Rules.AnchorMax;
+    Show(_anchor, airship.AnchorOn ? Green : inReach ? Beige : Grey, airship.AnchorOn);
     var lampMode = airship.LightMode;
     Show(_lamp, lampMode == AirshipVisuals.LightFog ? Blue : lampMode == AirshipVisuals.LightOn ? Amber : Grey, lampMode != AirshipVisuals.LightOff);
     Show(_logo, airship.LogoLight ? Amber : Grey, airship.LogoLight);
